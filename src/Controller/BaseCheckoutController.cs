@@ -5,6 +5,7 @@ using ALBELOR.ContextComponents.Shop.BC.Invoice;
 using ALBELOR.ContextComponents.Shop.BC.Order;
 using ALBELOR.ContextComponents.Shop.BC.Order.Command;
 using ALBELOR.ContextComponents.Shop.BC.ProductCatalog;
+using ALBELOR.ContextComponents.Shop.BC.Payment;
 using ALBELOR.ContextComponents.Shop.UI.Style;
 using ALBELOR.ES;
 using ALBELOR.MUI;

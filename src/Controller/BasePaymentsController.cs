@@ -19,7 +19,7 @@ public abstract class BasePaymentsController
     private readonly BoolEditField FilterRegister = new(()=>false);
     private readonly EditField<PaymentState> PaymentStateFilter = new(() => PaymentState.Committed);
     private readonly BoolEditField FilterPaymentMethod = new(() => false);
-    private readonly EditField<PaymentMethod> PaymentMethodFilter = new(() => PaymentMethod.Cash);
+    private readonly EditField<PaymentMethod> PaymentMethodFilter = new(() => PaymentMethod.cash);
 
     public VNode Render()
     {

@@ -8,6 +8,8 @@ using ALBELOR.ContextComponents.Shop.BC.ProductCatalog;
 using ALBELOR.ContextComponents.Shop.BC.ProductCatalog.Command;
 using ALBELOR.ContextComponents.Shop.BC.TaxRate;
 using ALBELOR.ContextComponents.Shop.UI.Style;
+using Components = ALBELOR.MUI.Components;
+using ButtonType = ALBELOR.MUI.DOM.ButtonType;
 
 namespace ALBELOR.ContextComponents.Shop.UI.Controller;
 

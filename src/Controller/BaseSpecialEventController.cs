@@ -301,8 +301,8 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
 			{
 				// The command is chosen by whether the entry was new when the form opened, not by
 				// whether it has been saved since.
-				if (IsNew) return new CommandAction(new OpenSpecialEvent(SpecialEventID, GetSpecialEventInfo()), close: close);
-				return new CommandAction(new EditSpecialEvent(SpecialEventID, GetSpecialEventInfo()), close: close);
+				if (IsNew) return new CommandAction(new OpenSpecialEvent(SpecialEventID, GetSpecialEventInfo()), closeForm: close);
+				return new CommandAction(new EditSpecialEvent(SpecialEventID, GetSpecialEventInfo()), closeForm: close);
 			}
 
 

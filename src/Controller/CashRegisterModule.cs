@@ -51,7 +51,7 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller {
         setEntry: entry => {
           SelectedCashRegisterID = entry?.CashRegisterID ?? default;
           // Choosing the null entry only clears the local selection; no command is sent.
-          if(entry != null) Application.Bus.Send( new Command.SelectCashRegister( entry.CashRegisterID, SessionInfo?.ClientEnvironment.MachineId! ) );
+          if(entry != null) Application.Bus.Send( new BC.CashRegister.Command.SelectCashRegister( entry.CashRegisterID, SessionInfo?.ClientEnvironment.MachineId! ) );
         },
         placement: PopperComponent.Placement.BottomEnd
       );

@@ -167,7 +167,7 @@ public class DiscountController
             // Reverses the constructor's scaling: 20 in the field becomes RelativeReduction(0.2).
             // The choice follows the checkbox's current value, so toggling the type reinterprets
             // the same number, e.g. 20 becomes an absolute amount of 20.
-            var reduction = IsRelativeRedution.Value
+            BC.Discount.Reduction reduction = IsRelativeRedution.Value
                 ? new RelativeReduction(Reduction.Value / 100m)
                 : new AbsoluteReduction(Reduction.Value);
 

@@ -162,7 +162,7 @@ public class ModificationController
                         b => IsRelativeAlteration.Value = !IsRelativeAlteration.Value),
                     CheckBox(reductionTranslations.Item2, () => IsRelativeAlteration.Value,
                         b => IsRelativeAlteration.Value = !IsRelativeAlteration.Value)),
-                Alteration.Render(reductionTranslations.Item3, number_format: "N2"),
+                Alteration.Render(reductionTranslations.Item3, format: "N2"),
                 Row(StartDate.Render(T.Start), EndDate.Render(T.End)),
                 Div(Row(DiscountStyles.AutomaticDiscountHeadlineRow,
                     H4(T.AutomaticApplications),
@@ -184,7 +184,7 @@ public class ModificationController
             // there is nothing to save, so no buttons are shown.
             return !HasChanged && !IsRelativeAlteration.HasChanged || ModificationRestrictionForm == null
                 ? null
-                : Row(Button(T.Apply, application: Apply, isEnabled: !HasErrors && ModificationRestrictionForm.Applicable()), 
+                : Row(Button(T.Apply, action: Apply, isEnabled: !HasErrors && ModificationRestrictionForm.Applicable()), 
                     Button(T.Cancel, () => Reset()));
         }
 
@@ -198,7 +198,7 @@ public class ModificationController
                 command = new ChangeModification(ModificationID, GetCurrentEntry().Info);
             // The editor closes only when the command succeeds. On failure the form and its
             // entered values stay open.
-            return new CommandAction(command, onSuccess: () => ModificationController.CurrentEdit = null);
+            return new CommandAction(command, onSucceed: () => ModificationController.CurrentEdit = null);
         }
 
         /// <summary>
@@ -507,8 +507,8 @@ public class ModificationController
     
     public VNode RenderHeader() =>
         Row(
-            Button(Tr.AddDiscount, ButtonType.Secondary, () => CurrentEdit = new DiscountForm(this), size: Size.Small),
-            Button(Tr.AddFee, ButtonType.Secondary, () => CurrentEdit = new FeeForm(this), size: Size.Small));
+            Button(Tr.AddDiscount, ButtonType.Secondary, () => CurrentEdit = new DiscountForm(this), Size: Size.small),
+            Button(Tr.AddFee, ButtonType.Secondary, () => CurrentEdit = new FeeForm(this), Size: Size.small));
     
     public VNode? RenderDiscounts(Func<decimal, string> getAmountString)
     {

@@ -17,6 +17,7 @@ using ALBELOR.Sys;
 using ALBELOR.UI.React;
 using Account = ALBELOR.ContextComponents.Shop.BC.Account.Account;
 using AccountProjection = ALBELOR.ContextComponents.Shop.BC.Account.AccountProjection;
+using CashRegister = ALBELOR.ContextComponents.Shop.BC.CashRegister;
 
 namespace ALBELOR.ContextComponents.Shop.UI.Controller;
 

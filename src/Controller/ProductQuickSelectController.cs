@@ -11,7 +11,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using ALBELOR.MQ;
-using ALBELOR.SearchQuery;
 using ALBELOR.ContextComponents.Shop.UI.Style;
 using static ALBELOR.MUI.DOM;
 using static ALBELOR.MUI.DOM.ButtonType;

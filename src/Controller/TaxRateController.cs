@@ -2,7 +2,7 @@ using System.Linq;
 using ALBELOR.ContextComponents.Shop.BC.Invoice;
 using ALBELOR.ContextComponents.Shop.BC.TaxRate;
 using ALBELOR.ContextComponents.Shop.BC.TaxRate.Command;
-using ALBELOR.ContextComponents.Shop.BC.TaxRate.TaxRateProjection;
+using static ALBELOR.ContextComponents.Shop.BC.TaxRate.TaxRateProjection;
 using ALBELOR.ContextComponents.Shop.UI.Style;
 using ALBELOR.ES;
 using ALBELOR.UI.React;
@@ -13,6 +13,7 @@ using ALBELOR.MUI.Form;
 using static ALBELOR.MUI.DOM;
 using static ALBELOR.ContextComponents.Shop.BC.Tr;
 using static ALBELOR.MUI.T;
+using TaxRate = ALBELOR.ContextComponents.Shop.BC.TaxRate;
 
 namespace ALBELOR.ContextComponents.Shop.UI.Controller;
 

@@ -1,10 +1,10 @@
 using ALBELOR.CSS;
 using ALBELOR.MUI;
 using ALBELOR.UI.React;
-using IM = ALBELOR.ContextComponents.Shop.UI.Resource.MultiLanguageResource;
 using static ALBELOR.CSS.DOM;
 
 namespace ALBELOR.ContextComponents.Shop.UI.Style;
+using Style = ALBELOR.UI.React.Style;
 
 /// <summary>
 /// Rules for the cash register cards: each card sits a little to the right of the previous one, and

@@ -2,10 +2,10 @@ using ALBELOR.CSS;
 using ALBELOR.MUI;
 using ALBELOR.UI.React;
 using ALBELOR.ContextComponents.Shop.BC;
-using IM = ALBELOR.ContextComponents.Shop.UI.Resource.MultiLanguageResource;
 using static ALBELOR.CSS.DOM;
 
 namespace ALBELOR.ContextComponents.Shop.UI.Style;
+using Style = ALBELOR.UI.React.Style;
 
 /// <summary>
 /// Checkout screen rules: the cart and the product picker each take half of the container's width

@@ -1,13 +1,12 @@
-using ALBELOR.Base;
 using ALBELOR.CSS;
 using ALBELOR.MUI;
 using ALBELOR.UI.React;
 using ALBELOR.ContextComponents.Shop.BC;
-using IM = ALBELOR.ContextComponents.Shop.UI.Resource.MultiLanguageResource;
 using static ALBELOR.CSS.DOM;
 
 
 namespace ALBELOR.ContextComponents.Shop.UI.Style;
+using Style = ALBELOR.UI.React.Style;
 
 /// <summary>
 /// Coupon and discount rules. TsdPackage needs the current theme, so this class is built with one
@@ -22,6 +21,7 @@ public class DiscountStyles
 	public static Style CouponListContainer;
 	public static Style CouponEntry;
 	public static Style ModificationText;
+	public static Style CouponEntryText;
 	public static Style BigCouponEntryText;
 	public static Style CouponEntryDate;
 	public static Style CouponEntryAmount;
@@ -96,6 +96,9 @@ public class DiscountStyles
 			Padding($"0.5{Unit.rem}"),
 			Overflow("hidden"),
 			TextOverflow("ellipsis")
+		),
+		Def(CouponEntryText,
+			ModificationText
 		),
 		Def(BigCouponEntryText,
 			ModificationText,

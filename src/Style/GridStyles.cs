@@ -2,11 +2,11 @@ using ALBELOR.CSS;
 using ALBELOR.MUI;
 using ALBELOR.UI.React;
 using ALBELOR.ContextComponents.Shop.BC;
-using IM = ALBELOR.ContextComponents.Shop.UI.Resource.MultiLanguageResource;
 using static ALBELOR.CSS.DOM;
 
 
 namespace ALBELOR.ContextComponents.Shop.UI.Style;
+using Style = ALBELOR.UI.React.Style;
 
 /// <summary>
 /// Product grid rules. The tile border and the list colors take the theme, so this class is built

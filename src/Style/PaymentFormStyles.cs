@@ -2,10 +2,10 @@ using ALBELOR.CSS;
 using ALBELOR.MUI;
 using ALBELOR.UI.React;
 using static ALBELOR.CSS.DOM;
-using IM = ALBELOR.ContextComponents.Shop.UI.Resource.MultiLanguageResource;
 
 
 namespace ALBELOR.ContextComponents.Shop.UI.Style;
+using Style = ALBELOR.UI.React.Style;
 
 /// <summary>
 /// Payment form rules: label and price rows inside a 20rem container.

@@ -4,6 +4,7 @@ using ALBELOR.UI.React;
 using static ALBELOR.CSS.DOM;
 
 namespace ALBELOR.ContextComponents.Shop.UI.Style;
+using Style = ALBELOR.UI.React.Style;
 
 /// <summary>
 /// The Rules property is private here, unlike in the other style classes.

@@ -6,6 +6,7 @@ using static ALBELOR.CSS.DOM;
 
 
 namespace ALBELOR.ContextComponents.Shop.UI.Style;
+using Style = ALBELOR.UI.React.Style;
 
 /// <summary>
 /// Catalog and product editing rules.

@@ -1,6 +1,7 @@
 using ALBELOR.CSS;
 using ALBELOR.MUI;
 using System.Linq;
+using DOM = ALBELOR.CSS.DOM;
 
 namespace ALBELOR.ContextComponents.Shop.UI.Style;
 
@@ -24,5 +25,6 @@ public static class ShopStyles
 		.Concat(DOM.GetRulesOfType(new PaymentFormStyles()))
 		.Concat(DOM.GetRulesOfType(new AbStyles()))
 		.Concat(DOM.GetRulesOfType(new PaymentStyles()))
+		.Concat(DOM.GetRulesOfType(new SpecialEventStyles()))
 		.ToArray();
 }

@@ -5,6 +5,7 @@ using static ALBELOR.CSS.DOM;
 
 
 namespace ALBELOR.ContextComponents.Shop.UI.Style;
+using Style = ALBELOR.UI.React.Style;
 
 /// <summary>
 /// Rules for the tax rate field.
