@@ -186,10 +186,10 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
         protected virtual CommandAction Apply()
         {
             // The first click only switches on the error display, so missing terms or invalid
-            // fields show up on the next render. Checkout goes ahead only when the whole form,
-            // including the product and contact subforms, has no errors.
+            // fields show up on the next render. Checkout goes ahead only when the terms are
+            // accepted and the whole form, including the product and contact subforms, has no errors.
             if (!ShowErroneousState) ShowErroneousState = true;
-            if (HasErrors) return null;
+            if (HasErrors || !TosAccepted) return null;
             return new CommandAction();
         }
         

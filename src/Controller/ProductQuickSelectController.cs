@@ -132,6 +132,32 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
 					ShowDisabled.Render(Tr.ShowDisabled)
 			);
 		}
+
+		/// <summary>
+		/// The grid editor: the grid being edited beside the product search with its results and
+		/// the list of the other grids, which are the sources for inserting tiles.
+		/// </summary>
+		public VNode RenderEdit()
+		{
+			return Div(GridStyles.RenderEdit,
+				Div(GridStyles.W50 & GridStyles.H100, RenderEditGrid(Projection<ProductGridProjection>.Instance[SelectedEditGridID])),
+				Div(GridStyles.W50 & GridStyles.H100,
+					Div(GridStyles.ListContainer & GridStyles.H50,
+						Row(GridStyles.ProductSearchRow,
+							SearchField.Render(Tr.Search),
+							DropdownPickerComponent<ProductCatalogProjection.ProductCatalogEntry>.Use(Projection<ProductCatalogProjection>.Instance[SelectedProductCatalogID]?.Info.Name ?? Tr.ProductCatalog, Projection<ProductCatalogProjection>.Instance, item => Text(item.Info.Name), SelectProductCatalog),
+							SelectedProductCatalogID == default ? null : IconButton(IconButtonType.Remove, ResetProductCatalogSelection)
+						),
+						Text(Tr.Products, GridStyles.ListTitle),
+						Div(GridStyles.Products, Fragment(GetSearchResults().Select(RenderProductListItem)))
+					),
+					Div(GridStyles.ListContainer & GridStyles.H50,
+						Text(Tr.Grid, GridStyles.ListTitle),
+						Fragment(Projection<ProductGridProjection>.Instance.Where(IsNotEditedGrid).Select(RenderGridListItem))
+					)
+				)
+			);
+		}
 		public void ResetViewState() => SelectedViewGridID = Projection<ProductGridProjection>.Instance.MainGridID;
 		private void ResetEditState() => SelectedEditGridID = Projection<ProductGridProjection>.Instance.MainGridID;
 		private void ResetMoveState()

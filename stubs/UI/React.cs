@@ -21,7 +21,8 @@ public class Style
 
 /// <summary>
 /// What a click hands back: the command to send, then the success and close callbacks; when the
-/// command throws, only the error callback runs.
+/// command throws, only the error callback runs. Without a command (a form that refused, as
+/// PaymentForm and the pay-out form build it) nothing runs: the button does nothing.
 /// </summary>
 public class CommandAction
 {
@@ -40,6 +41,7 @@ public class CommandAction
 
     public void Run()
     {
+        if (Command == null) return;
         try
         {
             Application.Bus.Send(Command);

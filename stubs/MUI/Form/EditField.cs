@@ -125,8 +125,6 @@ public class PriceEditField : EditField<decimal>
 {
     public PriceEditField(Func<decimal> get, Func<string, decimal>? parse = null, Func<decimal, ErroneousState>? validation = null)
         : base(get, parse ?? decimal.Parse, validation) { }
-
-    public new VNode Render(string label, Style? style = null, string? number_format = null) => Render(label, style, format: number_format);
 }
 
 /// <summary>A colour, as text such as #1E90FF.</summary>
