@@ -148,6 +148,18 @@ public class CheckoutTests : CheckoutBase
     }
 
     [Fact]
+    public void CashOnTopOfACardThatCoversTheTotalIsRefused()
+    {
+        var till = new Till();
+        till.Fix(12m);
+        Pay(till, "Card", "15");
+        Pay(till, "Cash", "5");
+        At(till, "Submit").Click();
+        Assert.NotNull(till.Render().Find("Too much money given", "text"));
+        Assert.Empty(PaymentProjection.Instance);
+    }
+
+    [Fact]
     public void AnExistingOrderIsPaidWithoutANewOrder()
     {
         var till = new Till();

@@ -1,6 +1,5 @@
 using System.Collections;
 using ALBELOR.ES;
-using ALBELOR.MUI;
 
 namespace ALBELOR.ContextComponents.Shop.BC.Account;
 
@@ -27,7 +26,7 @@ public record CreditInfo(BalanceType Type, string? Comment, decimal Amount) : Ba
 
 public static class BalanceTypeTranslations
 {
-    public static string T(BalanceType type) => Texts.Of(char.ToUpperInvariant(type.ToString()[0]) + type.ToString()[1..]);
+    public static string T(BalanceType type) => Infrastructure.EnumTexts.Of(type);
 }
 
 public class AccountProjection : Projection<AccountProjection>, IEnumerable<AccountProjection.AccountEntry>

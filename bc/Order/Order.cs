@@ -22,10 +22,6 @@ public interface IValueOrderItem
     IValueInfo ValueInfo { get; }
 }
 
-/// <summary>A quantity of a product at the price the host worked out.</summary>
-public record ProductOrderItem(AggregateID<OrderItem> OrderItemID, AggregateID<Product> ProductID, decimal Quantity, IValueInfo ValueInfo)
-    : OrderItem(OrderItemID), IValueOrderItem;
-
 /// <summary>
 /// Changes an account's balance by Amount when the order is submitted: positive puts money in,
 /// negative (a pay-out) takes it out. Its value is the amount, without tax.

@@ -1,6 +1,5 @@
 using System.Collections;
 using ALBELOR.ES;
-using ALBELOR.MUI;
 
 namespace ALBELOR.ContextComponents.Shop.BC.Payment;
 
@@ -92,12 +91,9 @@ public interface IPaymentSettingsProvider
 
 public static class PaymentHandlingTypeTranslations
 {
-    public static string T(this PaymentMethod method) => Text(method);
-    public static string T(ManualPaymentHandlingType type) => Text(type);
-    public static string T(EnginePaymentHandlingType type) => Text(type);
-
-    /// <summary>The member name as text, e.g. bankTransfer reads "Bank transfer".</summary>
-    private static string Text(Enum value) => Texts.Of(char.ToUpperInvariant(value.ToString()[0]) + value.ToString()[1..]);
+    public static string T(this PaymentMethod method) => Infrastructure.EnumTexts.Of(method);
+    public static string T(ManualPaymentHandlingType type) => Infrastructure.EnumTexts.Of(type);
+    public static string T(EnginePaymentHandlingType type) => Infrastructure.EnumTexts.Of(type);
 }
 
 public class PaymentProjection : Projection<PaymentProjection>, IEnumerable<PaymentProjection.PaymentEntry>

@@ -82,7 +82,7 @@ public class PaymentForm : Form
 		if (PayableAmountRemaining > 0)
 			return new ErroneousState(true, Tr.NotEnoughMoneyGiven);
 
-		if (PayableAmountRemaining < 0)
+		if (PayableAmountRemaining < 0 || Payments.Any(IsCashPayment) && TotalPayableAmount <= TotalPaymentWithoutCash)
 		{
 			if (Payments.Any(IsCashPayment))
 			{

@@ -17,7 +17,7 @@ public static class Texts
             if (c == '_') { sb.Append(' '); continue; }
             bool wordStart = i > 0 && char.IsUpper(c) && (char.IsLower(member[i - 1]) || i + 1 < member.Length && char.IsLower(member[i + 1]));
             if (wordStart && sb.Length > 0 && sb[^1] != ' ') sb.Append(' ');
-            sb.Append(sb.Length == 0 || char.IsUpper(c) && i + 1 < member.Length && char.IsUpper(member[i + 1]) ? c : char.ToLowerInvariant(c));
+            sb.Append(sb.Length == 0 ? char.ToUpperInvariant(c) : char.IsUpper(c) && i + 1 < member.Length && char.IsUpper(member[i + 1]) ? c : char.ToLowerInvariant(c));
         }
         return sb.ToString().Replace("  ", " ");
     }
