@@ -356,7 +356,7 @@ public class ModificationController
                         productCatalogEntries,
                         static (entry) => Text(entry.Info.Name, BasicStyles.W15C & DiscountStyles.ModificationText),
                         item => ProductCatalogs.Add(new EditField<AggregateID<BC.ProductCatalog.ProductCatalog>>(() => item.ProductCatalogID)),
-                        PopperComponent.Placement.Right)
+                        PopperComponent.Placement.right)
             );
         }
 
@@ -404,7 +404,7 @@ public class ModificationController
                         static (entry) => Text(entry.Product.ProductInfo?.Title, BasicStyles.WidthFitContent),
                         item => 
                             Products.Add(FormFactory(item.ProductID)),
-                        PopperComponent.Placement.Right));
+                        PopperComponent.Placement.right));
         }
 
         public override IModificationRestriction GetModiFyable() =>

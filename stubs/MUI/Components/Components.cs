@@ -8,7 +8,7 @@ namespace ALBELOR.MUI.Components;
 
 public static class PopperComponent
 {
-    public enum Placement { BottomEnd, Top, Right, right }
+    public enum Placement { BottomEnd, Top, right }
 }
 
 public static class DropdownPickerComponent<T>
