@@ -1,4 +1,5 @@
 using System.Collections;
+using ALBELOR.ContextComponents.Shop.BC.Infrastructure;
 using ALBELOR.ES;
 
 namespace ALBELOR.ContextComponents.Shop.BC.Account;
@@ -60,5 +61,5 @@ public class AccountProjection : Projection<AccountProjection>, IEnumerable<Acco
 
     /// <summary>Adds a change to an existing account (the handling of orders and payments uses this).</summary>
     internal void Change(AggregateID<Account> id, BalanceChangeInfo change)
-        => (this[id] ?? throw new InvalidOperationException($"Unknown account {id}.")).Changes.Add(new(DateTimeOffset.Now, change));
+        => Entries.Known(id).Changes.Add(new(DateTimeOffset.Now, change));
 }

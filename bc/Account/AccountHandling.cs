@@ -1,4 +1,5 @@
 using ALBELOR.ContextComponents.Shop.BC.Account.Command;
+using ALBELOR.ContextComponents.Shop.BC.Infrastructure;
 using ALBELOR.ES;
 using ALBELOR.MQ;
 
@@ -9,12 +10,6 @@ internal static class AccountHandling
     internal static void Register(Bus bus)
     {
         Projection<AccountProjection>.Reset();
-        bus.Register<OpenAccount>(c =>
-        {
-            var accounts = AccountProjection.Instance.Entries;
-            if (c.AccountID == default || accounts.ContainsKey(c.AccountID))
-                throw new InvalidOperationException($"Account {c.AccountID} cannot be opened.");
-            accounts[c.AccountID] = new(c.AccountID, c.Owner);
-        });
+        bus.Register<OpenAccount>(c => AccountProjection.Instance.Entries.AddNew(c.AccountID, new(c.AccountID, c.Owner)));
     }
 }

@@ -1,4 +1,5 @@
 using ALBELOR.ContextComponents.Shop.BC.Discount.Command;
+using ALBELOR.ContextComponents.Shop.BC.Infrastructure;
 using ALBELOR.ES;
 using ALBELOR.MQ;
 
@@ -9,24 +10,12 @@ internal static class DiscountHandling
     internal static void Register(Bus bus)
     {
         Projection<DiscountProjection>.Reset();
-        bus.Register<OpenDiscount>(c =>
-        {
-            var entries = DiscountProjection.Instance.Entries;
-            if (c.DiscountID == default || entries.ContainsKey(c.DiscountID))
-                throw new InvalidOperationException($"Discount {c.DiscountID} cannot be opened.");
-            entries[c.DiscountID] = new(c.DiscountID, c.Info);
-        });
+        bus.Register<OpenDiscount>(c => DiscountProjection.Instance.Entries.AddNew(c.DiscountID, new(c.DiscountID, c.Info)));
         bus.Register<ChangeDiscount>(c =>
         {
             var entries = DiscountProjection.Instance.Entries;
-            if (!entries.ContainsKey(c.DiscountID))
-                throw new InvalidOperationException($"Unknown discount {c.DiscountID}.");
-            entries[c.DiscountID] = new(c.DiscountID, c.Info);
+            entries[c.DiscountID] = entries.Known(c.DiscountID) with { Info = c.Info };
         });
-        bus.Register<CloseDiscount>(c =>
-        {
-            if (!DiscountProjection.Instance.Entries.Remove(c.DiscountID))
-                throw new InvalidOperationException($"Unknown discount {c.DiscountID}.");
-        });
+        bus.Register<CloseDiscount>(c => DiscountProjection.Instance.Entries.RemoveKnown(c.DiscountID));
     }
 }

@@ -1,3 +1,4 @@
+using ALBELOR.ContextComponents.Shop.BC.Infrastructure;
 using ALBELOR.ES;
 using ALBELOR.MQ;
 
@@ -15,7 +16,6 @@ internal static class InvoiceRequestHandling
         => bus.Register<RequestInvoice>(c =>
         {
             var orders = OrderProjection.Instance.Entries;
-            var entry = orders.GetValueOrDefault(c.OrderID) ?? throw new InvalidOperationException($"Unknown order {c.OrderID}.");
-            orders[c.OrderID] = entry with { InvoiceRequested = true };
+            orders[c.OrderID] = orders.Known(c.OrderID) with { InvoiceRequested = true };
         });
 }

@@ -1,3 +1,4 @@
+using ALBELOR.ContextComponents.Shop.BC.Infrastructure;
 using ALBELOR.ContextComponents.Shop.BC.Modification.Command;
 using ALBELOR.ES;
 using ALBELOR.MQ;
@@ -9,24 +10,12 @@ internal static class ModificationHandling
     internal static void Register(Bus bus)
     {
         Projection<ModificationProjection>.Reset();
-        bus.Register<OpenModification>(c =>
-        {
-            var entries = ModificationProjection.Instance.Entries;
-            if (c.ModificationID == default || entries.ContainsKey(c.ModificationID))
-                throw new InvalidOperationException($"Modification {c.ModificationID} cannot be opened.");
-            entries[c.ModificationID] = new(c.ModificationID, c.Info);
-        });
+        bus.Register<OpenModification>(c => ModificationProjection.Instance.Entries.AddNew(c.ModificationID, new(c.ModificationID, c.Info)));
         bus.Register<ChangeModification>(c =>
         {
             var entries = ModificationProjection.Instance.Entries;
-            if (!entries.ContainsKey(c.ModificationID))
-                throw new InvalidOperationException($"Unknown modification {c.ModificationID}.");
-            entries[c.ModificationID] = new(c.ModificationID, c.Info);
+            entries[c.ModificationID] = entries.Known(c.ModificationID) with { Info = c.Info };
         });
-        bus.Register<CloseModification>(c =>
-        {
-            if (!ModificationProjection.Instance.Entries.Remove(c.ModificationID))
-                throw new InvalidOperationException($"Unknown modification {c.ModificationID}.");
-        });
+        bus.Register<CloseModification>(c => ModificationProjection.Instance.Entries.RemoveKnown(c.ModificationID));
     }
 }

@@ -1,4 +1,5 @@
 using ALBELOR.ContextComponents.Shop.BC.Account;
+using ALBELOR.ContextComponents.Shop.BC.Infrastructure;
 using ALBELOR.ContextComponents.Shop.BC.Order.Command;
 using ALBELOR.ES;
 using ALBELOR.MQ;
@@ -12,13 +13,10 @@ internal static class OrderHandling
         Projection<OrderProjection>.Reset();
         bus.Register<SubmitOrder>(c =>
         {
-            var orders = OrderProjection.Instance.Entries;
-            if (c.ID == default || orders.ContainsKey(c.ID))
-                throw new InvalidOperationException($"Order {c.ID} cannot be submitted.");
             var withdrawals = c.OrderItems.OfType<AccountWithdrawalOrderItem>().ToArray();
-            if (withdrawals.FirstOrDefault(w => AccountProjection.Instance[w.AccountID] == null) is { } unknown)
-                throw new InvalidOperationException($"Unknown account {unknown.AccountID}.");
-            orders[c.ID] = new(c.ID, c.OrderInfo, c.OrderItems);
+            foreach (var w in withdrawals) // an unknown account throws before anything changes
+                AccountProjection.Instance.Entries.Known(w.AccountID);
+            OrderProjection.Instance.Entries.AddNew(c.ID, new(c.ID, c.OrderInfo, c.OrderItems));
             foreach (var w in withdrawals)
                 AccountProjection.Instance.Change(w.AccountID, w.Amount < 0
                     ? new DebitInfo(BalanceType.payOut, w.Comment, w.Amount)

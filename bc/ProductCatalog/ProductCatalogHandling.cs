@@ -1,3 +1,4 @@
+using ALBELOR.ContextComponents.Shop.BC.Infrastructure;
 using ALBELOR.ContextComponents.Shop.BC.ProductCatalog.Command;
 using ALBELOR.ES;
 using ALBELOR.MQ;
@@ -10,13 +11,7 @@ internal static class ProductCatalogHandling
     internal static void Register(Bus bus)
     {
         Projection<ProductCatalogProjection>.Reset();
-        bus.Register<AddProductCatalog>(c =>
-        {
-            var catalogs = ProductCatalogProjection.Instance.Catalogs;
-            if (c.ProductCatalogID == default || catalogs.ContainsKey(c.ProductCatalogID))
-                throw new InvalidOperationException($"Product catalog {c.ProductCatalogID} cannot be added.");
-            catalogs[c.ProductCatalogID] = new(c.ProductCatalogID, c.Info);
-        });
+        bus.Register<AddProductCatalog>(c => ProductCatalogProjection.Instance.Catalogs.AddNew(c.ProductCatalogID, new(c.ProductCatalogID, c.Info)));
         bus.Register<ChangeProductCatalog>(c => GetCatalog(c.ProductCatalogID).Info = c.Info);
         bus.Register<DisableProductCatalog>(c => GetCatalog(c.ProductCatalogID).IsDisabled = true);
         bus.Register<EnableProductCatalog>(c => GetCatalog(c.ProductCatalogID).IsDisabled = false);
@@ -33,8 +28,8 @@ internal static class ProductCatalogHandling
     }
 
     private static ProductCatalogEntry GetCatalog(AggregateID<ProductCatalog> id)
-        => ProductCatalogProjection.Instance[id] ?? throw new InvalidOperationException($"Unknown product catalog {id}.");
+        => ProductCatalogProjection.Instance.Catalogs.Known(id);
 
     private static ProductEntry GetProduct(AggregateID<ProductCatalog> catalogID, AggregateID<Product> id)
-        => GetCatalog(catalogID)[id] ?? throw new InvalidOperationException($"Unknown product {id} in catalog {catalogID}.");
+        => GetCatalog(catalogID).Products.Known(id);
 }

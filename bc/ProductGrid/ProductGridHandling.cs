@@ -1,3 +1,4 @@
+using ALBELOR.ContextComponents.Shop.BC.Infrastructure;
 using ALBELOR.ContextComponents.Shop.BC.ProductGrid.Command;
 using ALBELOR.ES;
 using ALBELOR.MQ;
@@ -10,13 +11,7 @@ internal static class ProductGridHandling
     internal static void Register(Bus bus)
     {
         Projection<ProductGridProjection>.Reset();
-        bus.Register<OpenProductGrid>(c =>
-        {
-            var grids = ProductGridProjection.Instance.Grids;
-            if (c.ProductGridID == default || grids.ContainsKey(c.ProductGridID))
-                throw new InvalidOperationException($"Product grid {c.ProductGridID} cannot be opened.");
-            grids[c.ProductGridID] = new(c.ProductGridID, c.GridInfo);
-        });
+        bus.Register<OpenProductGrid>(c => ProductGridProjection.Instance.Grids.AddNew(c.ProductGridID, new(c.ProductGridID, c.GridInfo)));
         bus.Register<ChangeProductGrid>(c => GetGrid(c.ProductGridID).Info = c.GridInfo);
         bus.Register<SetMainGrid>(c =>
         {
@@ -30,7 +25,7 @@ internal static class ProductGridHandling
         bus.Register<RemoveProductGrid>(c =>
         {
             var projection = ProductGridProjection.Instance;
-            projection.Grids.Remove(GetGrid(c.ProductGridID).ProductGridID);
+            projection.Grids.RemoveKnown(c.ProductGridID);
             if (projection.MainGridID == c.ProductGridID)
                 projection.MainGridID = default;
         });
@@ -47,22 +42,16 @@ internal static class ProductGridHandling
             var tile = GetTile(c.ProductGridID, c.TileID);
             SetTile(c.ProductGridID, tile with { Info = tile.Info with { XPos = c.XPos, YPos = c.YPos } });
         });
-        bus.Register<RemoveTile>(c => GetGrid(c.ProductGridID).Tiles.Remove(GetTile(c.ProductGridID, c.TileID).ID));
+        bus.Register<RemoveTile>(c => GetGrid(c.ProductGridID).Tiles.RemoveKnown(c.TileID));
     }
 
     private static ProductGridEntry GetGrid(AggregateID<ProductGrid> id)
-        => ProductGridProjection.Instance[id] ?? throw new InvalidOperationException($"Unknown product grid {id}.");
+        => ProductGridProjection.Instance.Grids.Known(id);
 
     private static TileEntry GetTile(AggregateID<ProductGrid> gridID, AggregateID<Tile> id)
-        => GetGrid(gridID).Tiles.GetValueOrDefault(id) ?? throw new InvalidOperationException($"Unknown tile {id} on grid {gridID}.");
+        => GetGrid(gridID).Tiles.Known(id);
 
-    private static void AddTile(AggregateID<ProductGrid> gridID, TileEntry tile)
-    {
-        var tiles = GetGrid(gridID).Tiles;
-        if (tile.ID == default || tiles.ContainsKey(tile.ID))
-            throw new InvalidOperationException($"Tile {tile.ID} cannot be added.");
-        tiles[tile.ID] = tile;
-    }
+    private static void AddTile(AggregateID<ProductGrid> gridID, TileEntry tile) => GetGrid(gridID).Tiles.AddNew(tile.ID, tile);
 
     private static void SetTile(AggregateID<ProductGrid> gridID, TileEntry tile) => GetGrid(gridID).Tiles[tile.ID] = tile;
 }

@@ -1,3 +1,4 @@
+using ALBELOR.ContextComponents.Shop.BC.Infrastructure;
 using ALBELOR.ContextComponents.Shop.BC.SpecialEvent.Command;
 using ALBELOR.ES;
 using ALBELOR.MQ;
@@ -9,13 +10,7 @@ internal static class SpecialEventHandling
     internal static void Register(Bus bus)
     {
         Projection<SpecialEventProjection>.Reset();
-        bus.Register<OpenSpecialEvent>(c =>
-        {
-            var entries = SpecialEventProjection.Instance.Entries;
-            if (c.SpecialEventID == default || entries.ContainsKey(c.SpecialEventID))
-                throw new InvalidOperationException($"Special event {c.SpecialEventID} cannot be opened.");
-            entries[c.SpecialEventID] = new(c.SpecialEventID, c.Info);
-        });
+        bus.Register<OpenSpecialEvent>(c => SpecialEventProjection.Instance.Entries.AddNew(c.SpecialEventID, new(c.SpecialEventID, c.Info)));
         // The screen sends a copy (a fresh ID) as an edit, so an unknown ID is added.
         bus.Register<EditSpecialEvent>(c =>
         {
@@ -33,8 +28,6 @@ internal static class SpecialEventHandling
     private static void SetDisabled(AggregateID<SpecialEvent> id, bool isDisabled)
     {
         var entries = SpecialEventProjection.Instance.Entries;
-        if (!entries.TryGetValue(id, out var entry))
-            throw new InvalidOperationException($"Unknown special event {id}.");
-        entries[id] = entry with { IsDisabled = isDisabled };
+        entries[id] = entries.Known(id) with { IsDisabled = isDisabled };
     }
 }
