@@ -115,6 +115,12 @@ public class ModificationTests : DiscountTest
         Get(View(), "Title", "input").Type("Late hour");
         Get(View(), "Apply", "button").Click();
         Assert.Equal("Late hour", (string?)Stored.Title);
+        Row(View(), "Late hour").Click();
+        Get(View(), "Time window", "input").Type("abc");
+        Assert.True(Get(View(), "Apply", "button").Disabled);
+        Get(View(), "Time window", "input").Type("03:00");
+        Get(View(), "Apply", "button").Click();
+        Assert.Equal(TimeSpan.FromHours(3), ((AutoApplicationTimeRestriction)Assert.Single(Stored.AutoApplicationRestrictions)).TimeSpan);
 
         Get(View(), "Remove", "button").Click();
         Assert.Empty(ModificationProjection.Instance.EnabledModifications);

@@ -158,6 +158,7 @@ public class SpecialEventRegistrationTests : SpecialEventTest
             Products = [new(AddProduct("Lunch", 6), IncludeOption.MandatoryIncluded, 2, null, null, true), new(AddProduct("Boat", 9), IncludeOption.Optional, 1, "Boat trip", null, false)]
         });
 
+        Assert.Null(new Registration(null!).Render());
         var r = new Registration("summer-camp");
         var view = r.Render();
         Get(view, "Camp", "h2");

@@ -47,7 +47,7 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
             OpenTos = openTos;
             // The event is matched on its site identity, ignoring case. If nothing matches, the
             // entry stays null, Render returns null and the product list is empty.
-            SpecialEventEntry = EventProjection.Instance.FirstOrDefault(se => string.Equals(se.Info.SiteIdentity, specialEventArgument, StringComparison.OrdinalIgnoreCase));
+            SpecialEventEntry = EventProjection.Instance.FirstOrDefault(se => se.Info.SiteIdentity?.Equals(specialEventArgument, StringComparison.OrdinalIgnoreCase) == true);
             // The product forms are built by the subclass through GetProductForm, one for each
             // event product. With no event, the delegate yields null instead of a list.
             EventProductForms = new FormList<EventProductForm>(() => SpecialEventEntry?.Info.Products.Select(GetProductForm));

@@ -119,6 +119,7 @@ public class ModificationController
                 entry.Info.AutoApplicationRestrictions?
                     .Select(a => AutoApplicationFormFactory(a, autoApplication => AutoApplications.Remove(autoApplication)))
                     .WhereNotNull());
+            RegisterForms(AutoApplications);
             SetModificationRestrictionForm();
         }
 
