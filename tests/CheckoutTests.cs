@@ -126,11 +126,14 @@ public class CheckoutTests : CheckoutBase
         till.Fix(12m);
         At(till, "Account balance").Click();
         Assert.Null(till.Render().Find("Voucher", "button"));
+        At(till, "Tip", "input").Type("1");
         At(till, "Card").Click();
-        Assert.Equal(("5.00", "7.00"), (At(till, "Account balance", "input").Value, At(till, "Card", "input").Value));
+        Assert.Equal(("5.00", "8.00"), (At(till, "Account balance", "input").Value, At(till, "Card", "input").Value));
         At(till, "Submit").Click();
         Assert.Equal(0m, AccountProjection.Instance[account]!.Balance);
         Assert.Equal([PaymentMethod.accountBalance, PaymentMethod.manual], PaymentProjection.Instance.Select(p => p.PaymentInfo.PaymentMethod));
+        // The tip is booked once, not once a payment.
+        Assert.Equal(1m, PaymentProjection.Instance.Sum(p => p.PaymentInfo.TipInfo?.GrossAmount ?? 0));
     }
 
     [Theory]

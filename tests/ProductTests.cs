@@ -116,6 +116,7 @@ public class ProductFormTests : ProductTest
         G("End", "input").Type("2030-12-31");
         G("Do not allow discounts", "checkbox").Click();
         G("Add", "button").Click();
+        Assert.True(G("Apply", "button").Disabled);
         G("Cup", "option").Click();
         G("Quantity", "input").Type("2");
         G("Apply", "button").Click();

@@ -11,15 +11,10 @@ internal static class SpecialEventHandling
     {
         Projection<SpecialEventProjection>.Reset();
         bus.Register<OpenSpecialEvent>(c => SpecialEventProjection.Instance.Entries.AddNew(c.SpecialEventID, new(c.SpecialEventID, c.Info)));
-        // The screen sends a copy (a fresh ID) as an edit, so an unknown ID is added.
         bus.Register<EditSpecialEvent>(c =>
         {
-            if (c.SpecialEventID == default)
-                throw new InvalidOperationException("A special event needs an ID.");
             var entries = SpecialEventProjection.Instance.Entries;
-            entries[c.SpecialEventID] = entries.TryGetValue(c.SpecialEventID, out var entry)
-                ? entry with { Info = c.Info }
-                : new(c.SpecialEventID, c.Info);
+            entries[c.SpecialEventID] = entries.Known(c.SpecialEventID) with { Info = c.Info };
         });
         bus.Register<DisableSpecialEvent>(c => SetDisabled(c.SpecialEventID, true));
         bus.Register<EnableSpecialEvent>(c => SetDisabled(c.SpecialEventID, false));

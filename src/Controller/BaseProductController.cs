@@ -207,12 +207,12 @@ public abstract class BaseProductController
                 return new CommandAction(new AddProductCatalog(id, info), onSucceed: () => ResetAction(id));
             }
             else
-                return new CommandAction(new ChangeProductCatalog(Entry.ProductCatalogID, info), onSucceed: () => ResetAction(default));
+                return new CommandAction(new ChangeProductCatalog(Entry.ProductCatalogID, info), onSucceed: () => ResetAction(Entry.ProductCatalogID));
         }
 
         private VNode Btn(string title, ICommand command)
         {
-            void Side() => ResetAction(default);
+            void Side() => ResetAction(Entry.ProductCatalogID);
             return DOM.Button(title, ButtonType.Create,
                 () => new CommandAction(command, onSucceed: Side));
         }
@@ -279,7 +279,7 @@ public abstract class BaseProductController
                                                   () => new CommandAction(Apply(),
                                                       e => ErrorText = e.Message,
                                                       close), 
-                                                  (string?)Title.Value != null && !HasErrors && HasChanged && SubProducts.All(s => s is not null)),
+                                                  (string?)Title.Value != null && !HasErrors && HasChanged && SubProducts.All(s => s.ProductID.Value != default)),
                                        DOM.Text(ErrorText).WithCustomStyle("color: red;"))
                         : DOM.Button(T.Close, ButtonType.Cancel, close)));
         }

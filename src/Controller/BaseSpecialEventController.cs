@@ -74,11 +74,11 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
 
 
 		/// <summary>
-		/// A copy gets a freshly created ID, so its form counts as existing and Apply sends
-		/// EditSpecialEvent for that ID. SiteIdentity is cleared so the copy does not carry over
+		/// A copy gets a default ID, so its form counts as new and Apply sends OpenSpecialEvent
+		/// under the fresh ID the form creates. SiteIdentity is cleared so the copy does not carry over
 		/// the source's site identity.
 		/// </summary>
-		protected virtual BaseSpecialEventForm GetCopy(SpecialEventEntry entry) => GetSpecialEventForm(new SpecialEventEntry(AggregateID<BC.SpecialEvent.SpecialEvent>.Create(), entry.Info with { SiteIdentity = null }));
+		protected virtual BaseSpecialEventForm GetCopy(SpecialEventEntry entry) => GetSpecialEventForm(new SpecialEventEntry(default, entry.Info with { SiteIdentity = null }));
 
 
 		public VNode RenderHeader()

@@ -254,7 +254,7 @@ public class DiscountController
         public VNode RenderTabTitle(IDiscountRestrictionForm form, Action setForm)
         {
             return DOM.Text(GetTitle(), DiscountStyles.TsdPackage
-                                        & (form is DiscountEverythingForm ? MarkerStyles.Selected : null), setForm);
+                                        & (form?.GetType() == GetType() ? MarkerStyles.Selected : null), setForm);
         }
 
         public abstract string GetTitle();

@@ -296,7 +296,7 @@ public class ModificationController
         }
 
         public VNode RenderTabTitle(IModificationRestrictionForm form, Action setForm) =>
-            Text(GetTitle(), DiscountStyles.TsdPackage & (form is DiscountEverythingForm ? MarkerStyles.Selected : null), setForm);
+            Text(GetTitle(), DiscountStyles.TsdPackage & (form?.GetType() == GetType() ? MarkerStyles.Selected : null), setForm);
     }
 
     public class DiscountEverythingForm : DiscountRestrictionBaseForm<DiscountEverything>

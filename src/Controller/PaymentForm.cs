@@ -69,7 +69,7 @@ public class PaymentForm : Form
 		OrderCreation = order;
 
 		// The tip starts at 0 and may not be negative. It is added to every total and passed to
-		// each payment when submitting.
+		// the first payment when submitting, so it is booked once.
 		Tip = new PriceEditField(() => 0, PriceInfo.MoneyRoundingFromString, ErroneousState.NoNegativeNumber);
 		PaymentAmountChecker = new FormStateChecker(GetPaymentErrors);
 		RegisterForms(Payments);
@@ -193,7 +193,7 @@ public class PaymentForm : Form
 			false,
 			OrderCreation.GetOrderCommand(),
 			new RequestInvoice(OrderCreation.OrderID),
-			new BatchCommand(true, Payments.Select(p => p.Apply(OrderCreation.OrderID, Tip.Value, OrderCreation.PayableOrderItems, CheckoutEnvironment.CashRegisterID)).ToArray())
+			new BatchCommand(true, Payments.Select((p, i) => p.Apply(OrderCreation.OrderID, i == 0 ? Tip.Value : 0, OrderCreation.PayableOrderItems, CheckoutEnvironment.CashRegisterID)).ToArray())
 		);
 	}
 

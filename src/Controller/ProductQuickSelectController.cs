@@ -90,10 +90,9 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
 
 		private IEnumerable<ProductCatalogProjection.ProductEntry> GetSearchResults()
 		{
-			// With a catalog selected but missing from the projection, t becomes null and the
-			// Where below throws.
+			// With a catalog selected but missing from the projection, there are no results.
 			IEnumerable<ProductCatalogProjection.ProductEntry> t = SelectedProductCatalogID != default ?
-				Projection<ProductCatalogProjection>.Instance[SelectedProductCatalogID]?.Products.Values
+				Projection<ProductCatalogProjection>.Instance[SelectedProductCatalogID]?.Products.Values ?? Enumerable.Empty<ProductCatalogProjection.ProductEntry>()
 				: Projection<ProductCatalogProjection>.Instance.SelectMany(s => s.Products.Values);
 
 			// Both filters are lazy and read SearchField and ShowDisabled only when the results
