@@ -28,13 +28,13 @@ public abstract class BasePaymentsController
         
         // OrderByDescending reads the whole filtered source on first enumeration, so sum is
         // complete once the list is built; the total row comes after the list for that reason.
-        var colDockHole = PaymentProjection.Instance.Where(MatchesFilter).Select((p) =>
+        var payments = PaymentProjection.Instance.Where(MatchesFilter).Select((p) =>
         {
             sum += p.PaymentInfo.Amount;
             return p;
         }).OrderByDescending(p => p.DateTimeOffset);
         // The total row reads sum only after the list argument has been enumerated.
-        return DOM.ScrollContainer((VNode?)null, DOM.Fragment(colDockHole.Select(p => DOM.Div(BasicStyles.GoldenRodAlternating, DOM.Row(
+        return DOM.ScrollContainer((VNode?)null, DOM.Fragment(payments.Select(p => DOM.Div(BasicStyles.GoldenRodAlternating, DOM.Row(
             DOM.Text(p.DateTimeOffset.ToString("g"), BasicStyles.W15C),
             DOM.Text(GetOrderPersonName(p.PaymentInfo.OrderID), BasicStyles.W20C),
             DOM.Text(RenderCashRegister(p.PaymentInfo.CashRegisterID), BasicStyles.W10C),

@@ -332,7 +332,7 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
 			private readonly EditField<IncludeOption> IncludeOptionField;
 			private readonly EditField<int> Quantity;
 			private readonly LocalizableStringEditField AlternativeTitle;
-			private readonly LocalizableStringEditField ALternativeDescription;
+			private readonly LocalizableStringEditField AlternativeDescription;
 			private readonly BoolEditField UsesFixedQuantity;
 
 			public EventProductForm(EventProduct entry, LanguagePicker language, Func<IEnumerable<AggregateID<Product>>> getProducts) : base(entry, isDeleted: false)
@@ -344,7 +344,7 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
 				// Quantities below 1 mark the row as erroneous and block Apply on the parent form.
 				Quantity = new EditField<int>(() => entry.Quantity, int.Parse, ErroneousState.NoLower1Number);
 				AlternativeTitle = new LocalizableStringEditField(() => entry.AlternativeTitle, Language);
-				ALternativeDescription = new LocalizableStringEditField(() => entry.AlternativeDesription, language);
+				AlternativeDescription = new LocalizableStringEditField(() => entry.AlternativeDesription, language);
 				UsesFixedQuantity = new BoolEditField(() => entry.UsesFixedQuantity);
 			}
 
@@ -375,7 +375,7 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
 					),
 					UsesFixedQuantity.Render(T.UsesFixedQuantity),
 					AlternativeTitle.Render(T.AlternativeTitle),
-					ALternativeDescription.RenderTextArea(T.AlternativeDescription)
+					AlternativeDescription.RenderTextArea(T.AlternativeDescription)
 				);
 			}
 
@@ -386,7 +386,7 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
 				IncludeOptionField.Value,
 				Quantity.Value,
 				AlternativeTitle.Value,
-				ALternativeDescription.Value,
+				AlternativeDescription.Value,
 				UsesFixedQuantity.Value
 			);
 

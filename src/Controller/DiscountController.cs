@@ -113,7 +113,7 @@ public class DiscountController
     public class DiscountForm : Form<DiscountProjection.DiscountEntry>
     {
         private readonly DiscountController DiscountController;
-        private readonly BoolEditField IsRelativeRedution;
+        private readonly BoolEditField IsRelativeReduction;
         private readonly EditField<string> ActivationCode;
         private readonly EditField<string> Group;
         private readonly LocalizableStringEditField Title;
@@ -137,7 +137,7 @@ public class DiscountController
                 date >= StartDate.Value
                     ? ErroneousState.False
                     : new(true, $"{date} < {StartDate.Value}"));
-            IsRelativeRedution = new(() => entry.Info.Reduction is RelativeReduction);
+            IsRelativeReduction = new(() => entry.Info.Reduction is RelativeReduction);
             // A new form gets a fresh ID once, here, so repeated Apply calls on the same form
             // target the same aggregate.
             DiscountID = Entry.DiscountID != default
@@ -146,7 +146,7 @@ public class DiscountController
             // The edit field holds the percentage, not the stored fraction: a stored
             // RelativeReduction of 0.2 starts the field at 20. GetCurrentEntry divides by 100
             // again, so both sides must change together.
-            var reductionValue = IsRelativeRedution.Value
+            var reductionValue = IsRelativeReduction.Value
                 ? entry.Info.Reduction.ReductionValue * 100m
                 : entry.Info.Reduction.ReductionValue;
             Reduction = new PriceEditField(() => reductionValue,
@@ -167,7 +167,7 @@ public class DiscountController
             // Reverses the constructor's scaling: 20 in the field becomes RelativeReduction(0.2).
             // The choice follows the checkbox's current value, so toggling the type reinterprets
             // the same number, e.g. 20 becomes an absolute amount of 20.
-            BC.Discount.Reduction reduction = IsRelativeRedution.Value
+            BC.Discount.Reduction reduction = IsRelativeReduction.Value
                 ? new RelativeReduction(Reduction.Value / 100m)
                 : new AbsoluteReduction(Reduction.Value);
 
@@ -191,10 +191,10 @@ public class DiscountController
                 Title.Render(T.Title),
                 ActivationCode.Render(Tr.ActivationCode),
                 DOM.Row(DiscountStyles.CheckboxRow,
-                    DOM.CheckBox(Tr.AbsoluteReduction, () => !IsRelativeRedution.Value,
-                        b => IsRelativeRedution.Value = !IsRelativeRedution.Value),
-                    DOM.CheckBox(Tr.RelativeReduction, () => IsRelativeRedution.Value,
-                        b => IsRelativeRedution.Value = !IsRelativeRedution.Value)),
+                    DOM.CheckBox(Tr.AbsoluteReduction, () => !IsRelativeReduction.Value,
+                        b => IsRelativeReduction.Value = !IsRelativeReduction.Value),
+                    DOM.CheckBox(Tr.RelativeReduction, () => IsRelativeReduction.Value,
+                        b => IsRelativeReduction.Value = !IsRelativeReduction.Value)),
                 Reduction.Render(Tr.Reduction, format: "N2"),
                 DOM.Row(StartDate.Render(T.Start), EndDate.Render(T.End)),
                 DOM.Div(DiscountStyles.DiscountableFormContainer,
@@ -211,7 +211,7 @@ public class DiscountController
             // The checkbox field is checked separately because HasChanged alone does not cover a
             // change of reduction type. Buttons are also hidden while no restriction form is
             // chosen, since Apply needs one.
-            if (!(HasChanged || IsRelativeRedution.HasChanged) || DiscountRestrictionForm == null)
+            if (!(HasChanged || IsRelativeReduction.HasChanged) || DiscountRestrictionForm == null)
                 return null;
             return DOM.Row(
                 DOM.Button(T.Apply, DOM.ButtonType.Blue, Apply, !HasErrors && DiscountRestrictionForm.Applicable()),

@@ -84,10 +84,10 @@ public class ModificationController
 
         public ModificationForm(
             ModificationProjection.ModificationEntry entry,
-            ModificationController discountController,
+            ModificationController modificationController,
             ModificationType modificationType) : base(entry, false, true)
         {
-            ModificationController = discountController;
+            ModificationController = modificationController;
             ModificationType = modificationType;
             Language = new LanguagePicker(ModificationController.LanguagePickerLanguages);
             IsRelativeAlteration = new BoolEditField(() => entry.Info.Alteration is RelativeAlteration);
@@ -216,8 +216,8 @@ public class ModificationController
         private readonly EditField<AggregateID<BC.ProductCatalog.Product>> ProductID;
         private readonly DiscountModificationInfo DiscountInfo;
 
-        public DiscountForm(ModificationProjection.ModificationEntry entry, ModificationController discountController)
-            : base(entry, discountController, ModificationType.Discount)
+        public DiscountForm(ModificationProjection.ModificationEntry entry, ModificationController modificationController)
+            : base(entry, modificationController, ModificationType.Discount)
         {
             // If the entry is not a discount, the coupon fields start empty from the default info
             // instead of failing.
@@ -226,8 +226,8 @@ public class ModificationController
             ProductID = new(() => DiscountInfo.CouponInfo?.ProductID ?? default(AggregateID<BC.ProductCatalog.Product>));
         }
 
-        public DiscountForm(ModificationController discountController)
-            : this(new(default(AggregateID<BC.Modification.Modification>), DiscountModificationInfo.Default), discountController)
+        public DiscountForm(ModificationController modificationController)
+            : this(new(default(AggregateID<BC.Modification.Modification>), DiscountModificationInfo.Default), modificationController)
         { }
 
         protected override ModificationProjection.ModificationEntry GetCurrentEntry()
@@ -273,9 +273,9 @@ public class ModificationController
             if (!IsRelativeAlteration.Value)
                 alteration = new AbsoluteAlteration(Alteration.Value, ModificationType.Fee);
             else alteration = new RelativeAlteration(Alteration.Value / 100, ModificationType.Fee);
-            var discountInfo = new FeeModificationInfo(Group.Value, Title.Value, 
+            var feeInfo = new FeeModificationInfo(Group.Value, Title.Value, 
                 ModificationRestrictionForm?.GetModiFyable(), GetAutoRestrictions(), alteration, StartDate.Value, EndDate.Value);
-            return new ModificationProjection.ModificationEntry(ModificationID, discountInfo);
+            return new ModificationProjection.ModificationEntry(ModificationID, feeInfo);
         }
     }
 

@@ -41,9 +41,9 @@ public class PaymentForm : Form
 	/// Fees raise the amount payable. The filter lets the cash form leave out its own fee when it
 	/// works out what it must cover.
 	/// </summary>
-	private decimal GetTotayPayable(Func<BasePaymentForm, bool> paymentFilter) => CheckoutEnvironment.PayableAmount.GrossAmount + Tip.Value + Payments.Where(paymentFilter).Sum(p => p.AdditionalPaymentAmount);
-	private decimal TotalPayableAmount => GetTotayPayable(p => true);
-	private decimal TotalPayableAmountWithoutCashFee => GetTotayPayable(p => !IsCashPayment(p));
+	private decimal GetTotalPayable(Func<BasePaymentForm, bool> paymentFilter) => CheckoutEnvironment.PayableAmount.GrossAmount + Tip.Value + Payments.Where(paymentFilter).Sum(p => p.AdditionalPaymentAmount);
+	private decimal TotalPayableAmount => GetTotalPayable(p => true);
+	private decimal TotalPayableAmountWithoutCashFee => GetTotalPayable(p => !IsCashPayment(p));
 
 	private readonly OrderCreationStrategy OrderCreation;
 

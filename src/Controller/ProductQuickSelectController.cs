@@ -91,18 +91,18 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
 		private IEnumerable<ProductCatalogProjection.ProductEntry> GetSearchResults()
 		{
 			// With a catalog selected but missing from the projection, there are no results.
-			IEnumerable<ProductCatalogProjection.ProductEntry> t = SelectedProductCatalogID != default ?
+			IEnumerable<ProductCatalogProjection.ProductEntry> products = SelectedProductCatalogID != default ?
 				Projection<ProductCatalogProjection>.Instance[SelectedProductCatalogID]?.Products.Values ?? Enumerable.Empty<ProductCatalogProjection.ProductEntry>()
 				: Projection<ProductCatalogProjection>.Instance.SelectMany(s => s.Products.Values);
 
 			// Both filters are lazy and read SearchField and ShowDisabled only when the results
 			// are enumerated. Disabled products are hidden unless requested, judged against
 			// today's date.
-			t = t.Where(w => w.MatchesQuery(SearchField.Value));
+			products = products.Where(w => w.MatchesQuery(SearchField.Value));
 			if (!ShowDisabled.Value)
-				t = t.Where(w => w.IsValid(Time.Today, out _));
+				products = products.Where(w => w.IsValid(Time.Today, out _));
 			
-			return t;
+			return products;
 		}
 
 		public VNode RenderHeader()
