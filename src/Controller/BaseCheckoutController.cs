@@ -90,8 +90,7 @@ public abstract partial class BaseCheckoutController : ICheckoutEnvironment
     
     private void AddToCart(AggregateID<Product> productID)
     {
-        BaseCartItem item = ProductToCartItem(productID);
-        AddToCart(item);
+        AddToCart(ProductToCartItem(productID));
     }
 
     /// <summary>

@@ -34,7 +34,7 @@ public abstract class BasePaymentsController
             return p;
         }).OrderByDescending(p => p.DateTimeOffset);
         // The total row reads sum only after the list argument has been enumerated.
-        return DOM.ScrollContainer((VNode?)null, DOM.Fragment(payments.Select(p => DOM.Div(BasicStyles.GoldenRodAlternating, DOM.Row(
+        return DOM.ScrollContainer(null, DOM.Fragment(payments.Select(p => DOM.Div(BasicStyles.GoldenRodAlternating, DOM.Row(
             DOM.Text(p.DateTimeOffset.ToString("g"), BasicStyles.W15C),
             DOM.Text(GetOrderPersonName(p.PaymentInfo.OrderID), BasicStyles.W20C),
             DOM.Text(RenderCashRegister(p.PaymentInfo.CashRegisterID), BasicStyles.W10C),

@@ -417,9 +417,7 @@ public abstract class BaseProductController
         
         private VNode Render(RenderMode renderMode)
         {
-            AggregateID<TaxRate> aggregateID = TaxRateID.Value;
-
-            TaxRateProjection.TaxRateEntry? entry = TaxRateProjection.Instance[aggregateID];
+            TaxRateProjection.TaxRateEntry? entry = TaxRateProjection.Instance[TaxRateID.Value];
             // If no tax rate is selected or found, the label falls back to a generic tax rate
             // caption shown with 0.00 %.
             string label = GetTaxRateInformation(entry?.TaxRateInfo) ?? GetTaxRateInformation(new TaxRateInfo(T.TaxRate, Array.Empty<Tax>(), 0M))!;

@@ -64,7 +64,7 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
 					() => new CommandAction
 					(
 						entry.IsDisabled
-						? (ICommand)new EnableSpecialEvent(entry.SpecialEventID)
+						? new EnableSpecialEvent(entry.SpecialEventID)
 						: new DisableSpecialEvent(entry.SpecialEventID)
 					)
 				),
@@ -86,7 +86,7 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
 			return Row
 			(
 				BasicStyles.AlignItemsBaseline,
-				SearchInput(T.Search, Query.Query, s => Query = (SearchQuery)s),
+				SearchInput(T.Search, Query.Query, s => Query = s),
 				CheckBox(Tr.ShowDisabled, () => ShowDisabled, state => ShowDisabled = state),
 				Button(T.AddEvent, ButtonType.Primary, () => CurrentForm = GetSpecialEventForm(new SpecialEventEntry(default, SpecialEventInfo.Default())), true)
 			);
@@ -237,7 +237,7 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
 						(
 							BasicStyles.AlignItemsBaseline,
 							H4(T.EventManagers),
-							SearchInput(T.Search, Query.Query, s => Query = (SearchQuery)s, BasicStyles.W10C),
+							SearchInput(T.Search, Query.Query, s => Query = s, BasicStyles.W10C),
 							IconButton
 							(
 								IconButtonType.Add,
@@ -249,7 +249,7 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
 						),
 						Col
 						(
-							Query.IsEmpty ? (VNode?)null : Fragment
+							Query.IsEmpty ? null : Fragment
 							(	
 								Projection<SpecialEventProjection>.Instance.GetEventManagers()
 								.Where(em => Query.Matches(em) && !EventManagers.Any(m => string.Equals(m.GetNewEntry().EmailAddress, em.EmailAddress, StringComparison.OrdinalIgnoreCase)))

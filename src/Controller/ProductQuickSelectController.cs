@@ -272,13 +272,12 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
 
 				case ProductGridProjection.TileProduct t:
 					ProductCatalogProjection.ProductEntry? entry = Projection<ProductCatalogProjection>.Instance[t.ProductID];
-					ProductCatalogProjection.ProductEntry? linkedProduct = entry;
 					modalTitle = $"{Tr.Edit} {item.Info.Title}";
 					uiEntry = new TileEntryForm(modalTitle, t);
 
                     if (entry == null)
 						error = Tr.ProductNotFound;
-					else if (!linkedProduct.IsValid(out var invalidReason))
+					else if (!entry.IsValid(out var invalidReason))
 						error = ProductInvalidReasonTranslation.T(invalidReason);
 					break;
 

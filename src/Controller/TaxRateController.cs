@@ -69,7 +69,7 @@ public class TaxRateController
             return Div(
                 Row(BasicStyles.AlignItemsBaseline, Name.Render(T.Name), IsPartialTax.Render(Tr.IsPartialTax)),
                 Fragment(Taxes.Select(TaxFormRow)),
-                Button(Tr.AddPartialTax, ButtonType.Text, (Action)(() => Taxes.Add(new TaxForm()))));
+                Button(Tr.AddPartialTax, ButtonType.Text, () => Taxes.Add(new TaxForm())));
         }
 
         private VNode TaxFormRow(TaxForm taxForm)

@@ -45,7 +45,7 @@ public class DiscountStyles
 	public Rule[] Rules => RuleSet(
 		Def(CouponEntry,
 			BasicStyles.SelectableCardChild,
-			Width($"30{Unit.rem}")
+			Width((string)EntryWidth)
 		),
 		Def(AutomaticDiscountHeadlineRow,
 			MarginTop($"1{Unit.rem}"),

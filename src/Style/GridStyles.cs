@@ -122,7 +122,7 @@ class GridStyles
 			Height("100%"),
 			MarginLeft($"0.7{Unit.rem}"),
 			PaddingTop($"0.5{Unit.rem}"),
-			Def((string)$"& .{ListItem}",
+			Def($"& .{ListItem}",
 				BasicStyles.SelectableCardChild,
 				FontSize($"1.1{Unit.rem}"),
 				Padding($"0.25{Unit.rem} 0.5{Unit.rem} "),
@@ -130,7 +130,7 @@ class GridStyles
 				Width("20rem"),
 				WhiteSpace("break-spaces")
 			),
-			Def((string)$"& .{ListTitle}",
+			Def($"& .{ListTitle}",
 				FontSize($"1.3{Unit.rem}"),
 				PaddingTop($"1{Unit.rem}")
 			)

@@ -50,10 +50,10 @@ class ProductStyles
 		Def(CatalogContainer,
 			Margin($"1{Unit.rem}"),
 			Width("25rem"),
-			Def((string)$"& > .{CatalogList}",
+			Def($"& > .{CatalogList}",
 				MaxHeight($"11{Unit.rem}"),
 				OverflowY("auto"),
-				Def((string)$"& .{CatalogOverview}",
+				Def($"& .{CatalogOverview}",
 					BackgroundColor("aliceblue"),
 					Def("&:nth-of-type(odd)",
 						BackgroundColor("lightgray")
@@ -113,11 +113,11 @@ class ProductStyles
 			PaddingRight($"1{Unit.rem}"),
 			Height($"5{Unit.rem}"),
 			FlexGrow("1"),
-			Def((string)$"& .{ProductOverview}",
+			Def($"& .{ProductOverview}",
 				BasicStyles.CardChild,
 				AlignItems("baseline"),
 				Padding($"0.5{Unit.rem}"),
-				Def((string)$"& .{ProductOverviewText}",
+				Def($"& .{ProductOverviewText}",
 					Overflow("hidden"),
 					TextOverflow("ellipsis")
 				)
