@@ -55,7 +55,6 @@ namespace ALBELOR.ContextComponents.Shop.UI.Controller
             // These forms are registered so their errors count toward HasErrors when checkout is
             // applied.
             RegisterForms(EventProductForms, Contact);
-            Language = language;
         }
 
         public VNode Render()
